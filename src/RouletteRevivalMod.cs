@@ -8,6 +8,8 @@ using RouletteRevival.Input;
 using RouletteRevival.Spawning;
 using RouletteRevival.TableLock;
 
+[assembly: MelonInfo(typeof(RouletteRevival.RouletteRevivalMod), "Roulette Revival", "1.0.0", "Unknown")]
+
 namespace RouletteRevival;
 
 /// <summary>

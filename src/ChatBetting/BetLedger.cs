@@ -7,6 +7,15 @@ namespace RouletteRevival.ChatBetting;
 /// <summary>A single accepted stake on one spot.</summary>
 public readonly record struct PlacedBet(BetSpot Spot, long Amount);
 
+/// <summary>Why <see cref="BetLedger.TryAdd"/> turned a bet down; <see cref="None"/> when it was taken.</summary>
+public enum BetRejection
+{
+    None,
+    NotPositive,
+    NotMultipleOfUnit,
+    OverSpinLimit,
+}
+
 /// <summary>
 /// Per-player bets queued for the next chat spin. Host memory only: unplaced bets die with a
 /// restart, which matches unplaced on-screen chips. Held as an immutable snapshot that each

@@ -100,6 +100,18 @@ public sealed class ChatBetService
     }
 
     /// <summary>
+    /// Called every frame: settles the locked-in spin once its due time has come. The spin is dropped
+    /// before it is settled, so it settles exactly once.
+    /// </summary>
+    public void Tick()
+    {
+        var spin = _pending;
+        if (spin is null || UnityEngine.Time.unscaledTime < spin.DueTime) return;
+        _pending = null;
+        SettleSpin(spin);
+    }
+
+    /// <summary>
     /// A snapshot taken when the spin starts. Settlement uses the bets and bettors as they were
     /// then, whatever the ledger does afterwards.
     /// </summary>

@@ -52,6 +52,6 @@ public static class TableBridge
     }
 
     /// <summary>Maps the game-free spot onto the game's bet record.</summary>
-    private static RouletteTable.RouletteBet ToGameBet(PlacedBet bet)
-        => new(bet.Spot.Kind, bet.Spot.Number, bet.Amount);
+    internal static RouletteTable.RouletteBet ToGameBet(PlacedBet bet)
+        => new((RouletteBetType)bet.Spot.Kind, bet.Spot.Number, bet.Amount);
 }

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Il2Cpp;
 using MelonLoader;
-using RouletteRevival.Utilities;
 using UnityEngine;
 
 namespace RouletteRevival.Hud;
@@ -79,6 +78,41 @@ public sealed class RouletteHudBinder
     internal static GameObject ActivePanel { get; private set; }
 
     static MelonLogger.Instance Log => MelonLoader.Melon<RouletteRevivalMod>.Logger;
+
+    /// <summary>
+    /// Called every frame. At most once a scan interval: drops a binding whose controller or table is
+    /// gone (or whose controller was replaced), then binds the live controller to a table in the world.
+    /// </summary>
+    public void Tick()
+    {
+        if (Time.unscaledTime < _nextScanTime)
+        {
+            return;
+        }
+
+        _nextScanTime = Time.unscaledTime + ScanIntervalSeconds;
+
+        if (_isBound && _boundUi == null)
+        {
+            ForgetBinding();
+        }
+        else if (_isBound && (_boundTable == null || UiReferenceController.Instance != _boundUi))
+        {
+            Unbind(_boundUi);
+        }
+
+        UiReferenceController ui = UiReferenceController.Instance;
+        if (_isBound || ui == null)
+        {
+            return;
+        }
+
+        RouletteTable table = UnityEngine.Object.FindObjectOfType<RouletteTable>();
+        if (table != null && table != _rejectedTable)
+        {
+            Bind(ui, table);
+        }
+    }
 
     void Bind(UiReferenceController ui, RouletteTable table)
     {
