@@ -16,8 +16,6 @@ namespace Il2Cpp_Scripts.Systems.Chat
     public enum SystemMessageType
     {
         NONE,
-        PLAYER_JOINED,
-        PLAYER_LEFT,
     }
 
     public sealed class ChatMessage

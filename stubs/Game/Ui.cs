@@ -8,8 +8,6 @@ namespace Il2Cpp
     public enum MenuType
     {
         None,
-        PauseMenu,
-        ArcadeMenu,
         RouletteMenu,
     }
 

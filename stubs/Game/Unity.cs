@@ -29,7 +29,17 @@ namespace UnityEngine
     {
         private string _name;
 
-        public string name { get => this is Component c ? c.gameObject.name : _name; set => _name = value; }
+        public string name
+        {
+            get => this is Component c ? c.gameObject.name : _name;
+            set
+            {
+                if (this is Component c)
+                    c.gameObject.name = value;
+                else
+                    _name = value;
+            }
+        }
 
         /// <summary>False once destroyed; Unity's == then reports the object as null.</summary>
         internal virtual bool IsAlive => true;

@@ -35,15 +35,9 @@ public sealed class MelonInfoAttribute : Attribute
     {
         SystemType = type;
         Name = name;
-        Version = version;
-        Author = author;
     }
 
     public Type SystemType { get; }
 
     public string Name { get; }
-
-    public string Version { get; }
-
-    public string Author { get; }
 }

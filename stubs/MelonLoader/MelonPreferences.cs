@@ -20,7 +20,7 @@ public static class MelonPreferences
     public static MelonPreferences_Category CreateCategory(string identifier, string displayName)
     {
         Categories.RemoveAll(c => c.Identifier == identifier);
-        var category = new MelonPreferences_Category(identifier, displayName);
+        var category = new MelonPreferences_Category(identifier);
         Categories.Add(category);
         return category;
     }
@@ -62,15 +62,9 @@ public static class MelonPreferences
 
 public sealed class MelonPreferences_Category
 {
-    internal MelonPreferences_Category(string identifier, string displayName)
-    {
-        Identifier = identifier;
-        DisplayName = displayName;
-    }
+    internal MelonPreferences_Category(string identifier) => Identifier = identifier;
 
     public string Identifier { get; }
-
-    public string DisplayName { get; }
 
     internal List<MelonPreferences_Entry> Entries { get; } = new();
 
