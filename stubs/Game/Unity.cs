@@ -434,21 +434,9 @@ namespace Il2CppTMPro
 
 namespace Il2CppSystem
 {
+    /// <summary>An IL2CPP nullable; the mod only passes an empty one.</summary>
     public sealed class Nullable<T> where T : struct
     {
-        public Nullable()
-        {
-        }
-
-        public Nullable(T value)
-        {
-            HasValue = true;
-            Value = value;
-        }
-
-        public bool HasValue { get; }
-
-        public T Value { get; }
     }
 }
 
@@ -475,7 +463,7 @@ namespace Il2CppSystem.Collections.Generic
     {
         private readonly System.Collections.Generic.Dictionary<TKey, TValue> _items = new();
 
-        public TValue this[TKey key] { get => _items[key]; set => _items[key] = value; }
+        public TValue this[TKey key] { set => _items[key] = value; }
 
         public System.Collections.Generic.IEnumerable<TValue> Values => _items.Values;
 
