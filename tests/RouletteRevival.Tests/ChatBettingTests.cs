@@ -7,6 +7,9 @@ namespace RouletteRevival.Tests;
 /// <summary>Chat betting, settlement and the combined chip display, from the start.</summary>
 public class ChatBettingTests
 {
+    private static long Signed(string figure) =>
+        long.Parse(figure, System.Globalization.NumberStyles.AllowLeadingSign | System.Globalization.NumberStyles.AllowThousands);
+
     private static Play Lobby(params string[] settings)
     {
         var play = new Play(settings);
@@ -83,8 +86,8 @@ public class ChatBettingTests
         Assert.True(line.Success, settled);
         var result = int.Parse(line.Groups[1].Value);
         var expected = (Il2Cpp.RouletteTable.IsRed(result) ? 20_000 : 0) + (result == 17 ? 108_000 : 0) - 13_000;
-        Assert.Equal(expected, long.Parse(line.Groups[3].Value, System.Globalization.NumberStyles.AllowLeadingSign | System.Globalization.NumberStyles.AllowThousands));
-        var moved = Regex.Matches(settled, @"\[points\] Bob ([+-][\d,]+)").Sum(m => long.Parse(m.Groups[1].Value, System.Globalization.NumberStyles.AllowLeadingSign | System.Globalization.NumberStyles.AllowThousands));
+        Assert.Equal(expected, Signed(line.Groups[3].Value));
+        var moved = Regex.Matches(settled, @"\[points\] Bob ([+-][\d,]+)").Sum(m => Signed(m.Groups[1].Value));
         Assert.Equal(expected, moved);
         Assert.Single(Regex.Matches(settled, "! Bob"));
         Assert.Contains($"Bob {100_000 + expected:N0}", play.Run("show"));
