@@ -37,8 +37,10 @@ public static class AmountParser
         }
 
         // AllowDecimalPoint alone rejects signs, exponents and inner spaces. "1.5" with "m" gives
-        // 1,500,000, while "1.2345k" gives 1,234.5 and fails the whole-number test below.
-        if (!decimal.TryParse(t, NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out decimal value))
+        // 1,500,000, while "1.2345k" gives 1,234.5 and fails the whole-number test below. A value
+        // above MaxAmount fails before the multiplication, which could overflow decimal.
+        if (!decimal.TryParse(t, NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out decimal value)
+            || value > MaxAmount)
         {
             return false;
         }

@@ -37,6 +37,7 @@ public class RulesTests
     [InlineData("1e3")]
     [InlineData("1.2345k")]
     [InlineData("1001m")]
+    [InlineData("9999999999999999999999999999k")]
     [InlineData("ten")]
     public void AmountParserRejectsWhatIsNoWholePositiveStake(string text)
     {
