@@ -1,5 +1,6 @@
 // Stand-in of MelonLoader's preferences: categories of entries kept in UserData/MelonPreferences.cfg,
-// "[Category]" then "Key = value" lines, strings quoted. A value in the file is read when its entry is created.
+// "[Category]" then "Key = value" lines, strings quoted. A category reads its values from the file once, when
+// it is created; each entry takes its own when it is created.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -20,7 +21,7 @@ public static class MelonPreferences
     public static MelonPreferences_Category CreateCategory(string identifier, string displayName)
     {
         Categories.RemoveAll(c => c.Identifier == identifier);
-        var category = new MelonPreferences_Category(identifier);
+        var category = new MelonPreferences_Category(identifier, ReadStored(identifier));
         Categories.Add(category);
         return category;
     }
@@ -40,11 +41,12 @@ public static class MelonPreferences
         File.WriteAllLines(FilePath, lines);
     }
 
-    /// <summary>The raw text stored for a key in a category, or null.</summary>
-    internal static string? ReadStored(string category, string key)
+    /// <summary>The raw texts stored for a category's keys; the first line for a key counts.</summary>
+    private static Dictionary<string, string> ReadStored(string category)
     {
+        var stored = new Dictionary<string, string>();
         if (!File.Exists(FilePath))
-            return null;
+            return stored;
 
         string? section = null;
         foreach (var raw in File.ReadAllLines(FilePath))
@@ -52,17 +54,23 @@ public static class MelonPreferences
             var line = raw.Trim();
             if (line.StartsWith('[') && line.EndsWith(']'))
                 section = line[1..^1];
-            else if (section == category && line.Split('=', 2) is [var name, var value] && name.Trim() == key)
-                return value.Trim();
+            else if (section == category && line.Split('=', 2) is [var name, var value])
+                stored.TryAdd(name.Trim(), value.Trim());
         }
 
-        return null;
+        return stored;
     }
 }
 
 public sealed class MelonPreferences_Category
 {
-    internal MelonPreferences_Category(string identifier) => Identifier = identifier;
+    private readonly Dictionary<string, string> _stored;
+
+    internal MelonPreferences_Category(string identifier, Dictionary<string, string> stored)
+    {
+        Identifier = identifier;
+        _stored = stored;
+    }
 
     public string Identifier { get; }
 
@@ -71,8 +79,7 @@ public sealed class MelonPreferences_Category
     public MelonPreferences_Entry<T> CreateEntry<T>(string identifier, T default_value, string? display_name = null, string? description = null)
     {
         var entry = new MelonPreferences_Entry<T>(identifier, default_value);
-        var stored = MelonPreferences.ReadStored(Identifier, identifier);
-        if (stored != null && entry.TryParse(stored, out var value))
+        if (_stored.TryGetValue(identifier, out var stored) && entry.TryParse(stored, out var value))
             entry.Value = value;
         Entries.Add(entry);
         return entry;
