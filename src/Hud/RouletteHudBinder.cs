@@ -38,7 +38,7 @@ internal static class TileDeselectPatch
             // decided by the native pointer, not by reference equality.
             Il2Cpp.AnimationSelectableUi sel = tile.selectableUi;
             // selectableUi can be null; compare native pointers only when it is set.
-            if (sel != null && ((Il2CppInterop.Runtime.InteropTypes.Il2CppObjectBase)sel).Pointer == ((Il2CppInterop.Runtime.InteropTypes.Il2CppObjectBase)__instance).Pointer)
+            if (sel != null && sel.Pointer == __instance.Pointer)
             {
                 ui.currentSelectedRouletteButton = null;
             }

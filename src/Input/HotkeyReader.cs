@@ -63,7 +63,7 @@ public static class HotkeyReader
         try
         {
             // KeyCode F1 through F12 are consecutive, so 8 maps to F1 + 7, which is F8.
-            return UnityEngine.Input.GetKeyDown((UnityEngine.KeyCode)(UnityEngine.KeyCode.F1 + (number - HotkeyParser.MinFunctionKey)));
+            return UnityEngine.Input.GetKeyDown(UnityEngine.KeyCode.F1 + (number - HotkeyParser.MinFunctionKey));
         }
         catch (Exception ex)
         {
