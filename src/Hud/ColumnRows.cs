@@ -11,7 +11,7 @@ public static class ColumnRows
     public static BetKind? ColumnOf(int number)
     {
         // 0 and anything outside 1..36 have no column.
-        if (number is < 1 or > 36)
+        if (number is < 1 or > BetSpotParser.MaxNumber)
             return null;
 
         // Multiples of three give 0, so 36 falls to Column3.
