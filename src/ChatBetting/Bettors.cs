@@ -45,8 +45,7 @@ public static class Bettors
 
         // Two ids are kept. ClientId finds the connection again through ConnectionOf, and ObjectId
         // identifies the player object.
-        int playerId = player.ObjectId;
-        return new Bettor(connection.ClientId, playerId, UsernameOf(connection, player));
+        return new Bettor(connection.ClientId, player.ObjectId, UsernameOf(connection, player));
     }
 
     /// <summary>
